@@ -19,6 +19,18 @@ namespace Opossum2_0_Proto_A
                 {"RBFOpt ( fast and good )", new Settings("--algorithm MSRSM --global_search_method genetic", true)},
             };
         private Process _process;
+
+        public RBFOpt()
+        {
+        }
+
+        /// <summary>
+        /// Lets a derived solver run the same solver program under its own preset.
+        /// </summary>
+        protected RBFOpt(string preset, string settings)
+        {
+            _settings = new Dictionary<string, Settings> { { preset, new Settings(settings, true) } };
+        }
         private StreamReader _reader;
         private StreamWriter _writer;
 
@@ -26,7 +38,7 @@ namespace Opossum2_0_Proto_A
         /// Checks if a solver is able to cope EvaluateFunction returns IList<double>  
         /// </summary>
         /// <returns></returns>
-        public bool IsMultiObjective()
+        public virtual bool IsMultiObjective()
         {
             return false;
         }
@@ -36,7 +48,7 @@ namespace Opossum2_0_Proto_A
             return new List<string>(_settings.Keys);
         }
 
-        public string GetDefaultCommandLineParameters()
+        public virtual string GetDefaultCommandLineParameters()
         {
             return
                 "--max_iterations 10000" + Environment.NewLine +
@@ -96,6 +108,8 @@ namespace Opossum2_0_Proto_A
                                 input_GH_IO.hypervolumeValueList.Add(input_GH_IO.hypervolumeValueList[ numberHypervolumeValues - 1 ]);
                             }
                         }
+                        // The hypervolume is no parameter: only the variable values are handed on.
+                        parameters.RemoveAt(0);
                     }
 
                     return parameters;
@@ -191,7 +205,7 @@ namespace Opossum2_0_Proto_A
                 input_GH_IO.SetIsMultipleObjective(false);
                 input_GH_IO.SetIsHypervolumeDisplayed(false);
                 input_GH_IO.OptimizationComponent.IsHypervolumeDisplayed = false;
-                arguments += "RBFOpt" + " ";
+                arguments += AlgorithmArguments(false) + " ";
             }
             //MULTIOBJECTIVE
             else
@@ -201,7 +215,7 @@ namespace Opossum2_0_Proto_A
                 input_GH_IO.OptimizationComponent.IsHypervolumeDisplayed = true; //Update OptimizationComponent
                 input_GH_IO.hypervolumeValueList.Clear(); //Clear Hypervolume benchmark in logger
                 arguments += $"--objectiveN={input_GH_IO.ObjectiveN}" +
-                    " RBFOptWeightedSum" + " ";
+                    " " + AlgorithmArguments(true) + " ";
                 if (input_GH_IO.isHypervolumeDisplayed)
                 {
                     arguments += "--hyper True" + " ";
@@ -263,6 +277,14 @@ namespace Opossum2_0_Proto_A
 
                 }
             }
+        }
+
+        /// <summary>
+        /// The algorithm word the solver program runs, with any arguments of its own.
+        /// </summary>
+        protected virtual string AlgorithmArguments(bool multiObjective)
+        {
+            return multiObjective ? "RBFOptWeightedSum" : "RBFOpt";
         }
 
         private class Settings

@@ -14,7 +14,7 @@ namespace Opossum2_0_Proto_A
     /// </summary>
     class WindowOpossumResultsList
     {
-        private OptComponent opossumComp;
+        private OptimizationComponent opossumComp;
         private readonly DataGridView dataGridResults;
         #region column representation in CompOpossum3.cs
         private const string objectiveColumnNamePrefix = "objective_";
@@ -36,7 +36,7 @@ namespace Opossum2_0_Proto_A
         /// </summary>
         private Dictionary<string, KeyValuePair<IList<decimal>, IList<double>>> pointDict = new Dictionary<string, KeyValuePair<IList<decimal>, IList<double>>>();
 
-        public WindowOpossumResultsList(OptComponent component, DataGridView dataGrid)
+        public WindowOpossumResultsList(OptimizationComponent component, DataGridView dataGrid)
         {
             opossumComp = component;
             dataGridResults = dataGrid;
@@ -111,7 +111,7 @@ namespace Opossum2_0_Proto_A
         /// Rebuilds the columns and rows from scratch on every call; returns false when there are
         /// no points or the multi-objective analysis fails, leaving the grid empty.
         /// </summary>
-        public bool Fill() // Called when new Data is collected in OptLoop during simulation
+        public bool Fill() // Called when new Data is collected in OptimizationLoop during simulation
         {
             Clear();
             int objs = 0; //amount of displayed objective values
@@ -119,14 +119,14 @@ namespace Opossum2_0_Proto_A
             
             // When results are assembled from saved data, the maximise flag is taken from the
             // component so sorting and ranking follow the stored optimisation direction.
-            if (this.opossumComp.resultSerializationStatus == ResultSerializationStatus.AssembleResultListFromSavedSimulationData)
+            if (this.opossumComp.resultSerializationStatus == ResultSerializationStatus.ResultLoadedFromFile)
             {//obtaining BolMaximize parameter from file
                 try
                 {
                     if (this.opossumComp.optimizationType == OptimizationType.Maximize)
-                        OptLoop.BolMaximize = true;
+                        OptimizationLoop.BolMaximize = true;
                     else
-                        OptLoop.BolMaximize = false;
+                        OptimizationLoop.BolMaximize = false;
                 }
                 catch (Exception)
                 {
@@ -136,11 +136,11 @@ namespace Opossum2_0_Proto_A
             IEnumerable<KeyValuePair<IList<decimal>, IList<double>>> pts = null;
             if (this.opossumComp.resultSerializationStatus == ResultSerializationStatus.ResultObtainedFromOptimizer)
             {
-                if (OptLoop.SimulatedPoints == null)
+                if (OptimizationLoop.SimulatedPoints == null)
                     return false;
-                pts = OptLoop.SimulatedPoints;
+                pts = OptimizationLoop.SimulatedPoints;
             }
-            else if (this.opossumComp.resultSerializationStatus == ResultSerializationStatus.AssembleResultListFromSavedSimulationData)
+            else if (this.opossumComp.resultSerializationStatus == ResultSerializationStatus.ResultLoadedFromFile)
             {
                 if (this.opossumComp.Points == null)
                     return false;
@@ -161,7 +161,7 @@ namespace Opossum2_0_Proto_A
             if (this.opossumComp.GhInOut.IsMultiObjective)
             {//Sortition by pareto rank and hypervolume contribution
                 OptResultAnalysis MOOResultAnalysis = new OptResultAnalysis();
-                if (!MOOResultAnalysis.GetMOOResultAnalysisResults(pts, OptLoop.BolMaximize, this.opossumComp.GhInOut.ComponentFolder))
+                if (!MOOResultAnalysis.GetMOOResultAnalysisResults(pts, OptimizationLoop.BolMaximize, this.opossumComp.GhInOut.ComponentFolder))
                     return false;
 
                 // Ranks and volumes are assumed to follow the order of pts, so index i of each
@@ -237,7 +237,7 @@ namespace Opossum2_0_Proto_A
                     // Only the first objective is used for ordering, descending when maximising.
                     // If a point has no objective value the sort is skipped and the original order
                     // is kept.
-                    pts = (OptLoop.BolMaximize)
+                    pts = (OptimizationLoop.BolMaximize)
                         ? pts.OrderByDescending(p => p.Value[0])
                         : pts.OrderBy(p => p.Value[0]);
                 }
@@ -261,7 +261,7 @@ namespace Opossum2_0_Proto_A
                     else if(opossumComp.GhInOut != null)
                         objs = opossumComp.GhInOut.ObjectiveN; //true objective value amount of current problem 
                 }
-                else if (this.opossumComp.resultSerializationStatus == ResultSerializationStatus.AssembleResultListFromSavedSimulationData)
+                else if (this.opossumComp.resultSerializationStatus == ResultSerializationStatus.ResultLoadedFromFile)
                 {
                     objs = opossumComp.NumberOfObjectives; //comming from file
                 }
