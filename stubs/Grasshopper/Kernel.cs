@@ -311,6 +311,7 @@ namespace Grasshopper.Kernel
         {
             (obj as GH_DocumentObject)?.SetDocument(this);
             Objects.Add(obj);
+            obj.Attributes.PerformLayout();
             if (update)
                 NewSolution(false);
             return true;
