@@ -52,7 +52,7 @@ internal static class Program
 }
 
 /// <summary>Two objectives with different optima: f1 = (x - 1)^2 + (y - 4)^2, f2 = (x + 1)^2 + (y - 6)^2.</summary>
-internal class ExampleModel : GH_Component
+public class ExampleModel : GH_Component
 {
     public ExampleModel() : base("Example model", "Model", "Two numbers from x and y", "Maths", "Script") { }
 

@@ -14,8 +14,9 @@ namespace Opossum.Tests
 {
     /// <summary>
     /// A stand-in document as the example builds it: sliders x (two decimals, -5..5) and y (integer,
-    /// 0..10), a model computing f1 = (x-1)^2 + (y-4)^2 and f2 = (x+1)^2 + (y-6)^2 into two number
-    /// parameters, a free number parameter and an optimization component, on an editor and canvas.
+    /// 0..10), the example's model computing f1 = (x-1)^2 + (y-4)^2 and f2 = (x+1)^2 + (y-6)^2 into
+    /// two number parameters, a free number parameter and an optimization component, on an editor
+    /// and canvas.
     /// </summary>
     internal sealed class TestHost : IDisposable
     {
@@ -33,7 +34,7 @@ namespace Opossum.Tests
         public TestHost(int objectives = 1)
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            Model model = new Model();
+            ExampleModel model = new ExampleModel();
             model.Params.Input[0].AddSource(X);
             model.Params.Input[1].AddSource(Y);
             F1.AddSource(model.Params.Output[0]);
@@ -97,34 +98,6 @@ namespace Opossum.Tests
     internal class TestCanvas : GH_Canvas
     {
         public void PaintOn(Graphics graphics) => OnPaint(new PaintEventArgs(graphics, new Rectangle(Point.Empty, Size)));
-    }
-
-    internal class Model : GH_Component
-    {
-        public Model() : base("Model", "Model", "Two numbers from x and y", "Maths", "Script") { }
-
-        public override Guid ComponentGuid => new Guid("6a0f3d52-9c1e-4b7a-8e25-d4c3b1a09f76");
-
-        protected override void RegisterInputParams(GH_InputParamManager pManager)
-        {
-            pManager.AddNumberParameter("x", "x", "x", GH_ParamAccess.item);
-            pManager.AddNumberParameter("y", "y", "y", GH_ParamAccess.item);
-        }
-
-        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
-        {
-            pManager.AddNumberParameter("f1", "f1", "f1", GH_ParamAccess.item);
-            pManager.AddNumberParameter("f2", "f2", "f2", GH_ParamAccess.item);
-        }
-
-        protected override void SolveInstance(IGH_DataAccess DA)
-        {
-            double x = 0, y = 0;
-            DA.GetData(0, ref x);
-            DA.GetData(1, ref y);
-            DA.SetData(0, (x - 1) * (x - 1) + (y - 4) * (y - 4));
-            DA.SetData(1, (x + 1) * (x + 1) + (y - 6) * (y - 6));
-        }
     }
 
     /// <summary>Pumps the UI thread and presses OK on the loop's message boxes, as a user would.</summary>
