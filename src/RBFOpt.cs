@@ -19,6 +19,8 @@ namespace Opossum2_0_Proto_A
                 {"RBFOpt ( fast and good )", new Settings("--algorithm MSRSM --global_search_method genetic", true)},
             };
         private Process _process;
+        private StreamReader _reader;
+        private StreamWriter _writer;
 
         public RBFOpt()
         {
@@ -31,8 +33,6 @@ namespace Opossum2_0_Proto_A
         {
             _settings = new Dictionary<string, Settings> { { preset, new Settings(settings, true) } };
         }
-        private StreamReader _reader;
-        private StreamWriter _writer;
 
         /// <summary>
         /// Checks if a solver is able to cope EvaluateFunction returns IList<double>  
