@@ -100,7 +100,8 @@ internal static class Program
 
     /// <summary>
     /// Hypervolume of the non-dominated points, each objective normalized into 0..1 over all points
-    /// so far, measured against the reference point (1, ..., 1).
+    /// so far, measured against the reference point (1, ..., 1); an objective with no spread yet
+    /// sits at the reference, so the volume starts at 0.
     /// </summary>
     private static double Hypervolume(List<double[]> points, int objectiveN)
     {
@@ -109,7 +110,7 @@ internal static class Program
         double[] min = Enumerable.Range(0, objectiveN).Select(k => points.Min(p => p[k])).ToArray();
         double[] max = Enumerable.Range(0, objectiveN).Select(k => points.Max(p => p[k])).ToArray();
         List<double[]> normalized = points
-            .Select(p => p.Select((f, k) => max[k] == min[k] ? 0 : (f - min[k]) / (max[k] - min[k])).ToArray())
+            .Select(p => p.Select((f, k) => max[k] == min[k] ? 1 : (f - min[k]) / (max[k] - min[k])).ToArray())
             .ToList();
         List<double[]> front = normalized.Where(p => !normalized.Any(q => Dominates(q, p))).ToList();
         return Slice(front, objectiveN);
