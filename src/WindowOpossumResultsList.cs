@@ -321,6 +321,9 @@ namespace Opossum2_0_Proto_A
                 column.Width = column.GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCellsExceptHeader, true);
                 column.MinimumWidth = minColumnWidth;
             }
+            // Under Mono GetPreferredWidth gives 5 pixels once an earlier fill needed a scroll bar;
+            // this measures the cells on both runtimes.
+            dataGridResults.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCellsExceptHeader);
             // The parameter column is fixed at the width set above and cannot be resized by the
             // user.
             dataGridResults.Columns[parameterColumnNamePrefix].Resizable = DataGridViewTriState.False; //user cannot change widths of parameter column

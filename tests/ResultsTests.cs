@@ -21,10 +21,15 @@ namespace Opossum.Tests
             {
                 OptimizationWindow window = WindowTests.OpenWindow(host);
                 WindowTests.Run(window, 12);
+                WindowTests.Run(window, 12);
                 DataGridView grid = WindowTests.Find<DataGridView>(window, "results");
                 List<double> objectives = Column(grid, 0).Select(double.Parse).ToList();
                 Assert.Equal(12, objectives.Count);
                 Assert.Equal(objectives.OrderBy(v => v), objectives);
+                // After a run that fills more rows than the table shows, the next run's columns are
+                // still as wide as their cells.
+                Assert.All(grid.Columns.Cast<DataGridViewColumn>(), c =>
+                    Assert.True(c.Width >= Column(grid, c.Index).Max(text => TextRenderer.MeasureText(text, grid.Font).Width), c.Name));
 
                 typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, 5) });

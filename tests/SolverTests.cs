@@ -27,6 +27,9 @@ namespace Opossum.Tests
             for (int i = 0; i < presets.Count; i++)
             {
                 OptimizationLoop.ExpertSettings = SolverList.GetDefaultCommandLineParametersByIndex(multi, i).Replace(Environment.NewLine, " ") + " --rand_seed 7";
+                // As OptimizationLoop does at the start of each run.
+                io.hypervolumeValueList = new List<double>();
+                io.hypervolumeMaxValue = 0;
                 var trials = new List<IList<decimal>>();
                 var sums = new List<double>();
                 Func<IList<decimal>, IList<double>> evaluate = p =>
@@ -66,8 +69,11 @@ namespace Opossum.Tests
                 RunEveryPreset(io, true, (trials, sums) =>
                 {
                     Assert.True(io.isMultipleObjective && io.isHypervolumeDisplayed);
-                    Assert.NotEmpty(io.hypervolumeValueList);
-                    Assert.All(io.hypervolumeValueList, v => Assert.InRange(v, 0, 1));
+                    // One value a trial, never decreasing, and rising as the front advances.
+                    List<double> volumes = io.hypervolumeValueList;
+                    Assert.Equal(trials.Count, volumes.Count);
+                    Assert.Equal(volumes.OrderBy(v => v), volumes);
+                    Assert.True(volumes.Last() > volumes[0]);
                     // The hypervolume that leads each line is not handed on as a parameter.
                     Assert.All(trials, p => Assert.Equal(2, p.Count));
                     Assert.All(trials, p => Assert.InRange(p[0], -5m, 5m));

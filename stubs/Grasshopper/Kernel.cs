@@ -335,12 +335,16 @@ namespace Grasshopper.Kernel
 
         public IGH_Attributes FindAttribute(Guid id) => FindObject(id, false)?.Attributes;
 
-        /// <summary>Recomputes every object synchronously, each after the objects it is wired from.</summary>
+        /// <summary>
+        /// Recomputes every object synchronously, each after the objects it is wired from, then
+        /// repaints the active canvas.
+        /// </summary>
         public void NewSolution(bool expireAllObjects)
         {
             HashSet<GH_DocumentObject> done = new HashSet<GH_DocumentObject>();
             foreach (GH_DocumentObject obj in Objects.OfType<GH_DocumentObject>())
                 obj.Compute(done);
+            Instances.InvalidateCanvas();
         }
     }
 

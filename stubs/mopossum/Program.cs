@@ -99,39 +99,35 @@ internal static class Program
     }
 
     /// <summary>
-    /// Hypervolume of the non-dominated points, each objective normalized into 0..1 over all points
-    /// so far, measured against the reference point (1, ..., 1); an objective with no spread yet
-    /// sits at the reference, so the volume starts at 0.
+    /// Hypervolume of the non-dominated points, measured against the worst value of each objective
+    /// seen so far. That reference point only moves outward, so the volume never goes down as
+    /// trials are added and grows as the front advances; it starts at 0.
     /// </summary>
     private static double Hypervolume(List<double[]> points, int objectiveN)
     {
         if (points.Count == 0)
             return 0;
-        double[] min = Enumerable.Range(0, objectiveN).Select(k => points.Min(p => p[k])).ToArray();
-        double[] max = Enumerable.Range(0, objectiveN).Select(k => points.Max(p => p[k])).ToArray();
-        List<double[]> normalized = points
-            .Select(p => p.Select((f, k) => max[k] == min[k] ? 1 : (f - min[k]) / (max[k] - min[k])).ToArray())
-            .ToList();
-        List<double[]> front = normalized.Where(p => !normalized.Any(q => Dominates(q, p))).ToList();
-        return Slice(front, objectiveN);
+        double[] reference = Enumerable.Range(0, objectiveN).Select(k => points.Max(p => p[k])).ToArray();
+        List<double[]> front = points.Where(p => !points.Any(q => Dominates(q, p))).ToList();
+        return Slice(front, reference, objectiveN);
     }
 
     private static bool Dominates(double[] a, double[] b) =>
         a.Zip(b, (x, y) => x <= y).All(t => t) && a.Zip(b, (x, y) => x < y).Any(t => t);
 
-    /// <summary>Volume dominated by the points inside [0, 1]^d, sliced along the last objective.</summary>
-    private static double Slice(List<double[]> points, int d)
+    /// <summary>Volume dominated by the points up to the reference point, sliced along the last objective.</summary>
+    private static double Slice(List<double[]> points, double[] reference, int d)
     {
         if (points.Count == 0)
             return 0;
         if (d == 1)
-            return 1 - points.Min(p => p[0]);
+            return reference[0] - points.Min(p => p[0]);
         List<double[]> sorted = points.OrderBy(p => p[d - 1]).ToList();
         double volume = 0;
         for (int i = 0; i < sorted.Count; i++)
         {
-            double top = i + 1 < sorted.Count ? sorted[i + 1][d - 1] : 1;
-            volume += (top - sorted[i][d - 1]) * Slice(sorted.Take(i + 1).ToList(), d - 1);
+            double top = i + 1 < sorted.Count ? sorted[i + 1][d - 1] : reference[d - 1];
+            volume += (top - sorted[i][d - 1]) * Slice(sorted.Take(i + 1).ToList(), reference, d - 1);
         }
         return volume;
     }
