@@ -29,10 +29,9 @@ namespace Opossum2_0_Proto_A
                 for (int i = 0; i < sourceDictionary.Count(); ++i)
                 {
                     List<decimal> sourceInputList = new List<decimal>(sourceDictionary.ElementAt(i).Key);
-                    // Only the key is copied here; the value list is shared with the source, so
-                    // changing a fitness list, for example by BuildObjectiveVolume, changes the
-                    // source too.
-                    IList<double> sourceOutputList = sourceDictionary.ElementAt(i).Value;
+                    // The value list is copied too, so changing a fitness list of the copy, for
+                    // example by BuildObjectiveVolume, leaves the source untouched.
+                    IList<double> sourceOutputList = new List<double>(sourceDictionary.ElementAt(i).Value);
 
                     // Any exception, such as a duplicate key, is swallowed and the entries added
                     // so far are returned.

@@ -340,8 +340,9 @@ namespace Opossum2_0_Proto_A
         // menu is gone.
         componentAttributes._highlightedItem = Guid.Empty;
 
-        // remove the event
+        // remove the events
         ((ToolStripDropDown)sender).Closing -= MenuClosingEventHandler;
+        Instances.ActiveCanvas.CanvasPostPaintObjects -= MenuCanvasPostPaintEventHandler;
 
         Instances.InvalidateCanvas();
         // This flag lets RespondToMouseUp swallow the right-button release that follows opening
@@ -438,7 +439,7 @@ namespace Opossum2_0_Proto_A
             if (docobj is null)
             {
               // Guid is not on the canvas, it is probably a parameter, so get that
-              docobj = doc.FindAttribute(id).DocObject;
+              docobj = doc.FindAttribute(id)?.DocObject;
             }
             if (docobj != null)
             {
@@ -998,13 +999,13 @@ namespace Opossum2_0_Proto_A
 
     private void RenderSimulatorWire(Graphics graphics, GH_Document doc, Guid id, PointF grip, Pen edge)
     {
-      // Simulator Guids name a parameter. The wire and the remote box go to the parameter's parent
-      // object instead.
+      // Simulator Guids name a parameter, or a top-level object added from the menu. The wire and
+      // the remote box go to the parameter's parent object instead.
       IGH_DocumentObject docobj = doc.FindObject(id, false);
       if (docobj is null)
         return;
-      // Get parent of parameter
-      docobj = docobj.Attributes.Parent.DocObject;
+      // Get parent of parameter; a top-level object stands for itself
+      docobj = docobj.Attributes.Parent?.DocObject ?? docobj;
 
       Rectangle owner = GH_Convert.ToRectangle(docobj.Attributes.Bounds);
       if (Selected)
@@ -1270,8 +1271,8 @@ namespace Opossum2_0_Proto_A
       if (docobj is null)
         return;
 
-      // Get parent of parameter
-      docobj = docobj.Attributes.Parent.DocObject;
+      // Get parent of parameter; a top-level object stands for itself
+      docobj = docobj.Attributes.Parent?.DocObject ?? docobj;
 
       Rectangle target = GH_Convert.ToRectangle(docobj.Attributes.Bounds);
       target.Inflate(3, 3);

@@ -500,7 +500,7 @@ namespace Opossum2_0_Proto_A
                         {
                             tmp = GhInOut.GetObjectiveValues();
                         }
-                        if (tmp is null || tmp.Count < 1 || (tmp.Count == 1 && tmp[0] == Double.NaN))
+                        if (tmp is null || tmp.Count < 1 || (tmp.Count == 1 && Double.IsNaN(tmp[0])))
                         {
                             tmpNumberOfObjectives = 0;
                         }
@@ -530,10 +530,9 @@ namespace Opossum2_0_Proto_A
                             if (tmpParameters != null && tmpParameters.Count > 0)
                             {
                                 // Parameter values are joined with commas, and Read splits on
-                                // commas. This works only while the decimals are written without a
-                                // comma separator; ShowOptimizationWindow sets the invariant
-                                // culture, which writes them with a point.
-                                parameterString = string.Join(",", Points.ElementAt(i).Key);
+                                // commas. The decimals are written in the invariant culture, with
+                                // a point, whatever the current culture is.
+                                parameterString = Parsing.Decimals2String(Points.ElementAt(i).Key);
                                 // A point without parameters gets no ParameterList entry at its
                                 // index. Read stops at the first index that has no entry.
                                 opossumDataWriter.SetString(ParameterListLabel, i, parameterString);
@@ -557,7 +556,7 @@ namespace Opossum2_0_Proto_A
                         {
                             tmp = GhInOut.GetObjectiveValues();
                         }
-                        if (tmp is null || tmp.Count < 1 || (tmp.Count == 1 && tmp[0] == Double.NaN))
+                        if (tmp is null || tmp.Count < 1 || (tmp.Count == 1 && Double.IsNaN(tmp[0])))
                         {
                             tmpNumberOfObjectives = 0;
                         }
@@ -584,7 +583,7 @@ namespace Opossum2_0_Proto_A
                             string parameterString = "";
                             if (tmpParameters != null && tmpParameters.Count > 0)
                             {
-                                parameterString = string.Join(",", Points.ElementAt(i).Key);
+                                parameterString = Parsing.Decimals2String(Points.ElementAt(i).Key);
                                 opossumDataWriter.SetString(ParameterListLabel, i, parameterString);
                             }
                         }
@@ -760,14 +759,12 @@ namespace Opossum2_0_Proto_A
                             List<double> tmpObjectiveList = new List<double>();
                             try
                             {
-                                // Convert.ToDecimal uses the thread's current culture. Parsing
-                                // "1.5" therefore depends on the invariant culture set when the
-                                // optimization window opens, or on a culture that also uses a
-                                // point.
+                                // Parsed in the invariant culture that Write uses, so "1.5" is
+                                // 1.5 whatever the current culture is.
                                 tmpParameterStringList = opossumReader.GetString(ParameterListLabel, i).Split(',');
                                 for (int j = 0; j < tmpParameterStringList.Count(); j++)
                                 {
-                                    tmpParameterList.Add(Convert.ToDecimal(tmpParameterStringList[j]));
+                                    tmpParameterList.Add(Convert.ToDecimal(tmpParameterStringList[j], CultureInfo.InvariantCulture));
                                 }
                             }
                             catch (Exception)
@@ -827,7 +824,7 @@ namespace Opossum2_0_Proto_A
                                 tmpParameterStringList = opossumReader.GetString(ParameterListLabel, i).Split(',');
                                 for (int j = 0; j < tmpParameterStringList.Count(); j++)
                                 {
-                                    tmpParameterList.Add(Convert.ToDecimal(tmpParameterStringList[j]));
+                                    tmpParameterList.Add(Convert.ToDecimal(tmpParameterStringList[j], CultureInfo.InvariantCulture));
                                 }
                             }
                             catch (Exception)

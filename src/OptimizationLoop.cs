@@ -138,10 +138,12 @@ namespace Opossum2_0_Proto_A
                 }
 
                 // In multi-objective mode with hypervolume shown, the run value is the
-                // hypervolume, and a larger one is always better whatever BolMaximize says.
-                if ((!BolMaximize && result.Value < overallBestResult.Value) || //Minimize
-                    (BolMaximize && result.Value > overallBestResult.Value) || //Maximize
-                    (_component.GhInOut.isMultipleObjective && _component.GhInOut.isHypervolumeDisplayed && result.Value > overallBestResult.Value)) // MO
+                // hypervolume, and a larger one is always better whatever BolMaximize says; the
+                // first run replaces the starting value.
+                bool hypervolumeRun = _component.GhInOut.isMultipleObjective && _component.GhInOut.isHypervolumeDisplayed;
+                if ((!hypervolumeRun && !BolMaximize && result.Value < overallBestResult.Value) || //Minimize
+                    (!hypervolumeRun && BolMaximize && result.Value > overallBestResult.Value) || //Maximize
+                    (hypervolumeRun && (j == 0 || result.Value > overallBestResult.Value))) // MO
                 {
                     overallBestResult = result;
                 }
@@ -324,8 +326,8 @@ namespace Opossum2_0_Proto_A
 
             IList<double> objectives = _component.GhInOut.GetObjectiveValues();
 
-            //Used to resend a request if solution contains NaN (timeout when running optimization) 
-            if (objectives.Contains(double.NaN))
+            //Used to resend a request if there is no solution or it contains NaN (timeout when running optimization)
+            if (objectives == null || objectives.Contains(double.NaN))
             {
                 // if Opossum is stopped during optimization, return empty List to make Solver stop
                 if (_worker.CancellationPending)

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace Opossum2_0_Proto_A
@@ -21,6 +22,7 @@ namespace Opossum2_0_Proto_A
         private Process _process;
         private StreamReader _reader;
         private StreamWriter _writer;
+        private Task<string> _error;
 
         public RBFOpt()
         {
@@ -68,7 +70,7 @@ namespace Opossum2_0_Proto_A
 
                 string s = _reader.ReadLine();  //read a line from the console output of mopossum
 
-                if ((!string.IsNullOrEmpty(s)) && Regex.Replace(s, @"(-?\d+.?\d+([Ee]\+?\-?\d+)?,?\r?\n?)", "").Length == 0)    //if the string from the stream is exclusively digits and eventually needed characters
+                if ((!string.IsNullOrEmpty(s)) && Regex.Replace(s, @"(-?\d+\.?\d*([Ee]\+?\-?\d+)?,?\r?\n?)", "").Length == 0)    //if the string from the stream is exclusively digits and eventually needed characters
                 {
                     // This check can never pass, because lines starting with text were already
                     // removed by the regex above.
@@ -144,9 +146,9 @@ namespace Opossum2_0_Proto_A
         {
             try
             {
-                // Reading stderr to the end waits until the solver closes it, and a full stderr
-                // pipe would block the solver.
-                return _process.StandardError.ReadToEnd();
+                // Stderr is read from the start of the run, so the solver never blocks on a full
+                // pipe; its end comes when the solver closes it.
+                return _error.Result;
             }
             catch
             {
@@ -247,6 +249,7 @@ namespace Opossum2_0_Proto_A
                 _process = tempProcess;
                 _writer = _process.StandardInput;
                 _reader = _process.StandardOutput;
+                _error = _process.StandardError.ReadToEndAsync();
             }
             else
             {

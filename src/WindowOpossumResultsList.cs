@@ -99,7 +99,7 @@ namespace Opossum2_0_Proto_A
             int ColumnParameters = dataGridResults.Columns.Count - 1;//assumption: in dataGrid are always the parameter in the last column 
             //assumption: parameter row input is sorted no matter which ranking etc..
             if (dataGridResults.Rows.Count > row && dataGridResults.Columns.Count > ColumnParameters)
-                return dataGridResults.Rows[row].Cells[ColumnParameters].Value.ToString();
+                return dataGridResults.Rows[row].Cells[ColumnParameters].Value?.ToString();
             return null;
         }
         public void Clear()
@@ -238,8 +238,8 @@ namespace Opossum2_0_Proto_A
                     // If a point has no objective value the sort is skipped and the original order
                     // is kept.
                     pts = (OptimizationLoop.BolMaximize)
-                        ? pts.OrderByDescending(p => p.Value[0])
-                        : pts.OrderBy(p => p.Value[0]);
+                        ? pts.OrderByDescending(p => p.Value[0]).ToList()
+                        : pts.OrderBy(p => p.Value[0]).ToList();
                 }
                 catch (Exception) { }
                 #endregion
@@ -270,9 +270,8 @@ namespace Opossum2_0_Proto_A
                 dataGridResults.Columns.Add(parameterColumnNamePrefix, parameterColumnLabelPrefix);
 
                 dataGridResults.Columns[parameterColumnNamePrefix].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill; //fill in horizontal direction
-                // pts is read by index through ElementAt, so every row access enumerates the
-                // sorted sequence again; rows are added first so that row index i matches element
-                // i.
+                // pts is read by index through ElementAt; rows are added first so that row index i
+                // matches element i.
                 if (pts != null && pts.Count() > 0)
                 {
                     foreach (KeyValuePair<IList<decimal>, IList<double>> p in pts)
@@ -289,7 +288,8 @@ namespace Opossum2_0_Proto_A
                             dataGridResults.Rows[i].Cells[0].Value = objValue;  //first one is the objValue
                         }
                         catch (Exception) {
-                            dataGridResults.Rows[i].Cells[0].Value = pts.ElementAt(i).Value[0];
+                            // A point without an objective value gets an empty cell.
+                            dataGridResults.Rows[i].Cells[0].Value = pts.ElementAt(i).Value.Cast<object>().FirstOrDefault();
                         }
                         try
                         {

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using GH_IO.Serialization;
 using Opossum2_0_Proto_A;
 using Xunit;
@@ -32,41 +34,51 @@ namespace Opossum.Tests
         [Fact]
         public void WriteAndReadKeepLinksTypeAndPoints()
         {
-            using (TestHost host = new TestHost(2))
+            // Saved and read under a culture with a decimal comma, before any window has set its own.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                OptimizationComponent source = host.Component;
-                source.SimulatorGuids.Add(host.Free.InstanceGuid);
-                source.optimizationType = OptimizationType.Maximize;
-                source.resultSerializationStatus = ResultSerializationStatus.ResultObtainedFromOptimizer;
-                source.GhInOut_Instantiate();
-                source.GhInOut.SetOutput();
-                source.Points = new Dictionary<IList<decimal>, IList<double>>
+                using (TestHost host = new TestHost(2))
                 {
-                    { new List<decimal> { 1.5m, 2 }, new List<double> { 3, 4 } },
-                    { new List<decimal> { -0.25m, 7 }, new List<double> { 5, 6 } },
-                };
-                GH_Chunk multi = new GH_Chunk();
-                Assert.True(source.Write(multi));
+                    OptimizationComponent source = host.Component;
+                    source.SimulatorGuids.Add(host.Free.InstanceGuid);
+                    source.optimizationType = OptimizationType.Maximize;
+                    source.resultSerializationStatus = ResultSerializationStatus.ResultObtainedFromOptimizer;
+                    source.GhInOut_Instantiate();
+                    source.GhInOut.SetOutput();
+                    source.Points = new Dictionary<IList<decimal>, IList<double>>
+                    {
+                        { new List<decimal> { 1.5m, 2 }, new List<double> { 3, 4 } },
+                        { new List<decimal> { -0.25m, 7 }, new List<double> { 5, 6 } },
+                    };
+                    GH_Chunk multi = new GH_Chunk();
+                    Assert.True(source.Write(multi));
 
-                OptimizationComponent copy = new OptimizationComponent();
-                copy.Read(multi);
-                Assert.Equal(source.VariableGuids, copy.VariableGuids);
-                Assert.Equal(source.ObjectiveGuids, copy.ObjectiveGuids);
-                Assert.Equal(source.SimulatorGuids, copy.SimulatorGuids);
-                Assert.Equal(OptimizationType.Maximize, copy.optimizationType);
-                Assert.Equal(ResultSerializationStatus.ResultLoadedFromFile, copy.resultSerializationStatus);
-                Assert.Equal(2, copy.NumberOfObjectives);
-                Assert.Equal(new[] { "1.5,2:3,4", "-0.25,7:5,6" }, copy.Points.Select(p => string.Join(",", p.Key) + ":" + string.Join(",", p.Value)));
+                    OptimizationComponent copy = new OptimizationComponent();
+                    copy.Read(multi);
+                    Assert.Equal(source.VariableGuids, copy.VariableGuids);
+                    Assert.Equal(source.ObjectiveGuids, copy.ObjectiveGuids);
+                    Assert.Equal(source.SimulatorGuids, copy.SimulatorGuids);
+                    Assert.Equal(OptimizationType.Maximize, copy.optimizationType);
+                    Assert.Equal(ResultSerializationStatus.ResultLoadedFromFile, copy.resultSerializationStatus);
+                    Assert.Equal(2, copy.NumberOfObjectives);
+                    Assert.Equal(new[] { "1.5,2:3,4", "-0.25,7:5,6" }, copy.Points.Select(p => Parsing.Decimals2String(p.Key) + ":" + string.Join(",", p.Value)));
 
-                // Single objective: only the first objective value of each point is kept.
-                source.ObjectiveGuids.RemoveAt(1);
-                source.GhInOut.SetOutput();
-                GH_Chunk single = new GH_Chunk();
-                source.Write(single);
-                copy.Read(single);
-                Assert.Single(copy.ObjectiveGuids);
-                Assert.Equal(1, copy.NumberOfObjectives);
-                Assert.Equal(new[] { "1.5,2:3", "-0.25,7:5" }, copy.Points.Select(p => string.Join(",", p.Key) + ":" + string.Join(",", p.Value)));
+                    // Single objective: only the first objective value of each point is kept.
+                    source.ObjectiveGuids.RemoveAt(1);
+                    source.GhInOut.SetOutput();
+                    GH_Chunk single = new GH_Chunk();
+                    source.Write(single);
+                    copy.Read(single);
+                    Assert.Single(copy.ObjectiveGuids);
+                    Assert.Equal(1, copy.NumberOfObjectives);
+                    Assert.Equal(new[] { "1.5,2:3", "-0.25,7:5" }, copy.Points.Select(p => Parsing.Decimals2String(p.Key) + ":" + string.Join(",", p.Value)));
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
     }

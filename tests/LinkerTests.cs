@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
+using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Opossum2_0_Proto_A;
 using Xunit;
@@ -52,6 +53,26 @@ namespace Opossum.Tests
                 host.Attributes.RespondToMouseDown(host.Canvas, TestHost.Mouse(host.Attributes.ObjectiveGrip));
                 host.Canvas.HandleMouseUp(TestHost.Mouse(new PointF(650, 380)));
                 Assert.Equal(2, host.Component.ObjectiveGuids.Count);
+            }
+        }
+
+        [Fact]
+        public void VariablesMenuSkipsADeletedSliderAndLetsGoOfTheCanvasOnClosing()
+        {
+            using (TestHost host = new TestHost(1))
+            {
+                host.Doc.Objects.Remove(host.X);
+                // Mono's own call for a click outside an open menu, which closes it.
+                MethodInfo clickElsewhere = typeof(ToolStripManager).GetMethod("FireAppClicked", BindingFlags.NonPublic | BindingFlags.Static);
+                FieldInfo postPaint = typeof(GH_Canvas).GetField("CanvasPostPaintObjects", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int i = 0; i < 2; i++)
+                {
+                    RectangleF box = host.Attributes.VariablesBox;
+                    host.Attributes.RespondToMouseDown(host.Canvas, TestHost.Mouse(new PointF(box.X + box.Width / 2, box.Y + box.Height / 2), MouseButtons.Right));
+                    Assert.NotNull(postPaint.GetValue(host.Canvas));
+                    clickElsewhere.Invoke(null, null);
+                    Assert.Null(postPaint.GetValue(host.Canvas));
+                }
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Grasshopper;
@@ -100,9 +102,12 @@ namespace Opossum.Tests
         public void PaintOn(Graphics graphics) => OnPaint(new PaintEventArgs(graphics, new Rectangle(Point.Empty, Size)));
     }
 
-    /// <summary>Pumps the UI thread and presses OK on the loop's message boxes, as a user would.</summary>
+    /// <summary>Pumps the UI thread and presses OK on the loop's message boxes, as a user would, keeping what they said.</summary>
     internal static class Ui
     {
+        public static readonly ConcurrentQueue<string> Messages = new ConcurrentQueue<string>();
+        private static readonly FieldInfo MessageText = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+
         public static void PumpUntil(Func<bool> done, int seconds = 120)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
@@ -112,7 +117,11 @@ namespace Opossum.Tests
                     throw new TimeoutException();
                 Application.DoEvents();
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
-                    box.BeginInvoke(new Action(() => box.Controls.OfType<Button>().First().PerformClick()));
+                    box.BeginInvoke(new Action(() =>
+                    {
+                        Messages.Enqueue((string)MessageText.GetValue(box));
+                        box.Controls.OfType<Button>().First().PerformClick();
+                    }));
                 Thread.Sleep(10);
             }
         }

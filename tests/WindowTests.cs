@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -21,7 +22,7 @@ namespace Opossum.Tests
         internal static T Find<T>(Form window, string name) where T : Control => (T)window.Controls.Find(name, true).Single();
 
         /// <summary>Presses Start as a user would and pumps until the run has ended.</summary>
-        internal static void Run(OptimizationWindow window, int maxIter, Action<OptimizationWindow> setUp = null)
+        internal static void Run(OptimizationWindow window, int maxIter, Action<OptimizationWindow> setUp = null, Action whilePumping = null)
         {
             Find<CheckBox>(window, "maxIterOn").Checked = true;
             Find<NumericUpDown>(window, "maxIter").Value = maxIter;
@@ -29,7 +30,11 @@ namespace Opossum.Tests
             Button start = Find<Button>(window, "start");
             start.PerformClick();
             Assert.False(start.Enabled);
-            Ui.PumpUntil(() => start.Enabled);
+            Ui.PumpUntil(() =>
+            {
+                whilePumping?.Invoke();
+                return start.Enabled;
+            });
         }
 
         [Fact]
@@ -75,6 +80,24 @@ namespace Opossum.Tests
                 Assert.True(values.Max() >= values[0]);
                 Assert.Equal(15, File.ReadAllLines(log).Length);
                 Assert.StartsWith("opossum-test;", File.ReadAllLines(log)[0]);
+            }
+        }
+
+        [Fact]
+        public void SeveralMinimizingMultiObjectiveRunsReportTheLargestHypervolume()
+        {
+            using (TestHost host = new TestHost(2))
+            {
+                OptimizationWindow window = OpenWindow(host);
+                // Each run starts again from 0 and ends at its own largest hypervolume.
+                double largest = 0;
+                Run(window, 8, w =>
+                {
+                    Find<CheckBox>(w, "runsOn").Checked = true;
+                    Find<NumericUpDown>(w, "runs").Value = 5;
+                }, () => largest = Math.Max(largest, host.Component.GhInOut?.hypervolumeMaxValue ?? 0));
+                Assert.True(largest > 0);
+                Assert.Equal("Finished 5 runs" + Environment.NewLine + "Overall best value " + largest.ToString(CultureInfo.InvariantCulture), Ui.Messages.Last());
             }
         }
 

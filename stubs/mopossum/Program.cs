@@ -73,8 +73,8 @@ internal static class Program
         return 0;
     }
 
-    /// <summary>Always with a decimal point (3.0), never with an exponent.</summary>
-    private static string Format(double value) => value.ToString("0.0###############", Invariant);
+    /// <summary>A whole number without a decimal point (3), else with one (3.25); never with an exponent.</summary>
+    private static string Format(double value) => value.ToString("0.################", Invariant);
 
     /// <summary>A random point while exploring (the start point first, if given), else a shrinking step around the best.</summary>
     private static double[] NextPoint(int trial, bool explore, List<(double Lower, double Upper, bool Integer)> variables,
