@@ -1088,11 +1088,11 @@ namespace Opossum2_0_Proto_A
 
     protected void LayoutExtents()
     {
-      foreach (IGH_Param ighParam in this.Owner.Params.Input)
-        this.Bounds = RectangleF.Union(this.Bounds, ighParam.Attributes.Bounds);
+      foreach (IGH_Param param in this.Owner.Params.Input)
+        this.Bounds = RectangleF.Union(this.Bounds, param.Attributes.Bounds);
 
-      foreach (IGH_Param ighParam in this.Owner.Params.Output)
-        this.Bounds = RectangleF.Union(this.Bounds, ighParam.Attributes.Bounds);
+      foreach (IGH_Param param in this.Owner.Params.Output)
+        this.Bounds = RectangleF.Union(this.Bounds, param.Attributes.Bounds);
 
       RectangleF bounds = this.Bounds;
       bounds.Inflate(2f, 2f);
@@ -1185,27 +1185,27 @@ namespace Opossum2_0_Proto_A
             case GH_CanvasChannel.Objects:
                 {
                     // The capsule is created for each paint and disposed at the end of this case.
-                    GH_Capsule obj = GH_Capsule.CreateCapsule(this.Bounds, GH_Palette.Blue, 3, 6);
+                    GH_Capsule capsule = GH_Capsule.CreateCapsule(this.Bounds, GH_Palette.Blue, 3, 6);
                     // Jagged edges are shown on one side only when not Vopossum.
-                    obj.SetJaggedEdges(false, !this.IsVopossum);
-                    obj.Font = GH_FontServer.Large;
-                    obj.TextOrientation = GH_Orientation.horizontal_center;
-                    obj.AddInputGrip(this.VariablesGrip.Y);
-                    obj.AddInputGrip(this.ObjectiveGrip.X, this.ObjectiveGrip.Y);
+                    capsule.SetJaggedEdges(false, !this.IsVopossum);
+                    capsule.Font = GH_FontServer.Large;
+                    capsule.TextOrientation = GH_Orientation.horizontal_center;
+                    capsule.AddInputGrip(this.VariablesGrip.Y);
+                    capsule.AddInputGrip(this.ObjectiveGrip.X, this.ObjectiveGrip.Y);
                     if (this.IsVopossum)
                     {
-                        obj.AddInputGrip(this.SimulatorGrip.Y);
-                        obj.AddOutputGrip(this.Owner.Params.First().Attributes.OutputGrip.Y);
+                        capsule.AddInputGrip(this.SimulatorGrip.Y);
+                        capsule.AddOutputGrip(this.Owner.Params.First().Attributes.OutputGrip.Y);
                     }
                     graphics.SmoothingMode = SmoothingMode.HighQuality;
                     canvas.SetSmartTextRenderingHint();
-                    obj.Render(graphics, this.Selected, false, false);
+                    capsule.Render(graphics, this.Selected, false, false);
                     StringFormat nearCenter = GH_TextRenderingConstants.NearCenter;
                     StringFormat farCenter = GH_TextRenderingConstants.FarCenter;
                     GH_PaletteStyle style = GH_CapsuleRenderEngine.GetImpliedStyle(GH_Palette.Blue, this.Selected, this.Owner.Locked, this.Owner.Hidden);
                     if (this.Owner.Message != null)
-                        obj.RenderEngine.RenderMessage(graphics, this.Owner.Message, style);
-                    obj.Render(graphics, style);
+                        capsule.RenderEngine.RenderMessage(graphics, this.Owner.Message, style);
+                    capsule.Render(graphics, style);
                     RectangleF destinationRect = new RectangleF();
                     // The 32x32 logo sits just right of the variables box and is centred
                     // vertically: its Y is the middle of Bounds minus 16.
@@ -1213,7 +1213,7 @@ namespace Opossum2_0_Proto_A
                     destinationRect.Y = this.Bounds.Top + this.Bounds.Height / 2f - 16f;
                     destinationRect.Height = 32f;
                     destinationRect.Width = 32f;
-                    obj.RenderEngine.RenderIcon(graphics, Resources.opossumNewest_32x32_logo, destinationRect, 0, 0);
+                    capsule.RenderEngine.RenderIcon(graphics, Resources.opossumNewest_32x32_logo, destinationRect, 0, 0);
                     graphics.DrawString("Objective(s)", GH_FontServer.Standard, Brushes.Black, this.ObjectiveBox, nearCenter);
                     graphics.DrawString("Variables", GH_FontServer.Standard, Brushes.Black, this.VariablesBox, nearCenter);
                     if (this.IsVopossum)
@@ -1223,7 +1223,7 @@ namespace Opossum2_0_Proto_A
                     }
                     if (this.Owner.Obsolete && CentralSettings.CanvasObsoleteTags && canvas.DrawingMode == GH_CanvasMode.Control)
                         GH_GraphicsUtil.RenderObjectOverlay(graphics, this.Owner, this.Bounds);
-                    obj.Dispose();
+                    capsule.Dispose();
                     break;
                 }
             // Nothing is drawn on the Overlay channel. Other channels fall back to the base

@@ -305,17 +305,17 @@ namespace Opossum2_0_Proto_A
             List<IGH_DocumentObject> listOfObjectInDocument = new List<IGH_DocumentObject>();
 
             // Get every user object in grasshopper
-            IGH_DocumentObject[] guidsOfAllComponents = OnPingDocument().Objects.ToArray();
+            IGH_DocumentObject[] allDocumentObjects = OnPingDocument().Objects.ToArray();
 
             // Test whether user object is exactly defined Opossum user object. If so save in list
-            foreach (IGH_DocumentObject gameObject in guidsOfAllComponents)
+            foreach (IGH_DocumentObject documentObject in allDocumentObjects)
             {
                 string guidOfCurrentComponent;
                 try
                 {
                     // The Guid is compared as a string. An object whose ComponentGuid throws gets
                     // an empty string, which never matches a Guid string, so it is left out.
-                    guidOfCurrentComponent = gameObject.ComponentGuid.ToString();
+                    guidOfCurrentComponent = documentObject.ComponentGuid.ToString();
                 }
                 catch (Exception)
                 {
@@ -325,7 +325,7 @@ namespace Opossum2_0_Proto_A
                 {
                     try
                     {
-                        listOfObjectInDocument.Add(gameObject);
+                        listOfObjectInDocument.Add(documentObject);
 
                     }
                     catch (Exception)

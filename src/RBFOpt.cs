@@ -133,8 +133,8 @@ namespace Opossum2_0_Proto_A
             string ret = variables.Count.ToString();
             foreach (Variable v in variables)
             {
-                int b = v.Integer ? 1 : 0;
-                ret += ";" + string.Join(";", v.LowerB, v.UpperB, b);
+                int isInteger = v.Integer ? 1 : 0;
+                ret += ";" + string.Join(";", v.LowerB, v.UpperB, isInteger);
             }
 
             return ret;
