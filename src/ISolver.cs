@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Opossum2_0_Proto_A;
 
 namespace Opossum2_0_Proto_A
 {

@@ -65,7 +65,7 @@ namespace Opossum2_0_Proto_A
                 // Example: min -5.5, max 15.0 sends 10.8 to 16.3 / 20.5, about 0.795.
                 double numerator = inputRawValueList[x] - minRawValue;
                 double denominator = maxRawValue - minRawValue;
-                double normalizedNumber = (double)numerator / denominator;
+                double normalizedNumber = numerator / denominator;
                 outputNormalizedList[x] = normalizedNumber;
             });
 
@@ -96,7 +96,7 @@ namespace Opossum2_0_Proto_A
             // Each index is written by exactly one iteration, so no locking is needed.
             Parallel.For(0, totalCount, (x, loopState) =>
             {
-                double rawNumber = (double)(inputNormalizedValueList[x] * (maxRawValue - minRawValue) + minRawValue);
+                double rawNumber = inputNormalizedValueList[x] * (maxRawValue - minRawValue) + minRawValue;
                 outputRawList[x] = rawNumber;
             });
 

@@ -66,7 +66,7 @@ namespace Opossum2_0_Proto_A
         SliderStatisticsStruct stats = new SliderStatisticsStruct();
 
         // With no owning document, the statistics stay at zero, so both add items show disabled.
-        GH_Document doc = (componentAttributes.Owner as IGH_DocumentObject).OnPingDocument();
+        GH_Document doc = componentAttributes.Owner.OnPingDocument();
         if (doc == null)
           return stats;
 
@@ -212,7 +212,7 @@ namespace Opossum2_0_Proto_A
       /// </summary>
       protected virtual bool MenuAddSelectedLinksEnabled()
       {
-        GH_Document doc = (componentAttributes.Owner as IGH_DocumentObject).OnPingDocument();
+        GH_Document doc = componentAttributes.Owner.OnPingDocument();
         if (doc is null)
           return false;
 
@@ -276,7 +276,7 @@ namespace Opossum2_0_Proto_A
 
       protected virtual void MenuRemoveSelectedLinks(Object sender, EventArgs e)
       {
-        GH_Document doc = (componentAttributes.Owner as IGH_DocumentObject).OnPingDocument();
+        GH_Document doc = componentAttributes.Owner.OnPingDocument();
         if (doc is null)
           return;
 
@@ -319,7 +319,7 @@ namespace Opossum2_0_Proto_A
         if (componentAttributes._highlightedItem == Guid.Empty)
           return;
 
-        GH_Document doc = (componentAttributes.Owner as IGH_DocumentObject).OnPingDocument();
+        GH_Document doc = componentAttributes.Owner.OnPingDocument();
         if (doc is null)
           return;
 
@@ -358,7 +358,7 @@ namespace Opossum2_0_Proto_A
         if (selectedOnly)
           criteria.Add(selectedOnlyCriterion);
 
-        GH_Document doc = (componentAttributes.Owner as IGH_DocumentObject).OnPingDocument();
+        GH_Document doc = componentAttributes.Owner.OnPingDocument();
         if (doc is null)
           return;
 
@@ -405,7 +405,7 @@ namespace Opossum2_0_Proto_A
       /// </summary>
       public void Show(Point pt)
       {
-        GH_Document doc = (componentAttributes.Owner as IGH_DocumentObject).OnPingDocument();
+        GH_Document doc = componentAttributes.Owner.OnPingDocument();
         if (doc is null)
           return;
 
@@ -1033,10 +1033,9 @@ namespace Opossum2_0_Proto_A
       c1 = anchor;
       c2 = warped;
       warped = new PointF(ideal.X, ideal.Y - 0.5f * d);
-      GraphicsPath path2 = path;
-      path2.AddBezier(c1, c2, warped, ideal);
+      path.AddBezier(c1, c2, warped, ideal);
 
-      return path2;
+      return path;
     }
 
     private void RenderOutputWire(Graphics g, GH_Document doc, Guid id, PointF grip, Pen edge)
@@ -1113,7 +1112,7 @@ namespace Opossum2_0_Proto_A
       if (this.m_capsule == null)
         return;
       this.m_capsule.Dispose();
-      this.m_capsule = (GH_Capsule) null;
+      this.m_capsule = null;
     }
 
     /// <summary>
@@ -1167,7 +1166,6 @@ namespace Opossum2_0_Proto_A
                     if (this.Selected)
                     {
                         this.RenderRemoteBoxes(graphics);
-                        break;
                     }
                     break;
                 }
@@ -1178,7 +1176,6 @@ namespace Opossum2_0_Proto_A
                     {
                         // The Vopossum variant also draws its first output parameter's wires here.
                         this.Owner.Params.Output[0].Attributes.RenderToCanvas(canvas, channel);
-                        break;
                     }
                     break;
                 }
@@ -1238,7 +1235,7 @@ namespace Opossum2_0_Proto_A
 
     private void RenderRemoteBoxes(Graphics graphics)
     {
-      GH_Document doc = (Owner as IGH_DocumentObject).OnPingDocument();
+      GH_Document doc = Owner.OnPingDocument();
       if (doc is null)
         return;
       foreach (Guid guid in optimizationOwner.ObjectiveGuids)
@@ -1283,7 +1280,7 @@ namespace Opossum2_0_Proto_A
 
     private void RenderWires(Graphics graphics)
     {
-      GH_Document doc = (Owner as IGH_DocumentObject).OnPingDocument();
+      GH_Document doc = Owner.OnPingDocument();
       if (doc is null)
         return;
       foreach (Guid id in optimizationOwner.ObjectiveGuids)

@@ -578,7 +578,7 @@ namespace Opossum2_0_Proto_A
                             // each point is stored. A point with an empty value list throws here
                             // and is skipped.
                             tmpObjectiveValue = Points.ElementAt(i).Value[0];
-                            opossumDataWriter.SetDouble(ObjectiveValueLabel, i, (double)tmpObjectiveValue);
+                            opossumDataWriter.SetDouble(ObjectiveValueLabel, i, tmpObjectiveValue);
                             var tmpParameters = Points.ElementAt(i).Key;
                             string parameterString = "";
                             if (tmpParameters != null && tmpParameters.Count > 0)
@@ -834,7 +834,7 @@ namespace Opossum2_0_Proto_A
                             
                             try
                             {
-                                tmpObjectiveValue = (double)opossumReader.GetDouble(ObjectiveValueLabel, i);
+                                tmpObjectiveValue = opossumReader.GetDouble(ObjectiveValueLabel, i);
                             }
                             catch (Exception)
                             {

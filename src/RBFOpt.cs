@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -275,8 +274,7 @@ namespace Opossum2_0_Proto_A
                     string line = string.Join(",", obj);
                     // Values are joined with commas, and the invariant culture set by the worker
                     // thread keeps '.' as the decimal separator.
-                    _writer.WriteLine(
-                        line.ToString(CultureInfo.InvariantCulture));
+                    _writer.WriteLine(line);
 
                 }
             }

@@ -1,4 +1,3 @@
-using Opossum2_0_Proto_A;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
