@@ -227,7 +227,7 @@ namespace Opossum2_0_Proto_A
             }
 
             arguments +=
-                $"--minlp_solver_path \"{installFolder}\\Solvers\\bonmin.exe\" --nlp_solver_path \"{installFolder}\\Solvers\\ipopt.exe\" --rand_seed {seed} " + $"{settings.RbfOptSettings} {optimStr} " + $"--log \"{installFolder}\\RBFOpt_log.txt\" --save_state_interval {10} " +
+                $"--minlp_solver_path \"{installFolder}\\Solvers\\bonmin.exe\" --nlp_solver_path \"{installFolder}\\Solvers\\ipopt.exe\" --rand_seed {seed} " + $"{settings.RbfOptSettings} {optimStr} " + $"--log \"{installFolder}\\RBFOpt_log.txt\" --save_state_interval 10 " +
             $"--save_state_file \"{Path.GetDirectoryName(documentPath)}\\{GrasshopperInOut.ModelName}\" ";
 
 
