@@ -490,7 +490,6 @@ namespace Opossum2_0_Proto_A
                 // point is reached by position.
                 if (Points != null && Points.Count() > 0)
                 {
-                    localPointsCount = Points.Count();
                     // While a run is live, the objective count comes from the current objective
                     // values. After loading from a file, the count read from that file is kept.
                     if (resultSerializationStatus == ResultSerializationStatus.ResultObtainedFromOptimizer)
@@ -523,8 +522,9 @@ namespace Opossum2_0_Proto_A
                                 double tmp = Points.ElementAt(i).Value[j];
                             }
                             // In the multi-objective format every point stores its full array of
-                            // objective values under the index i.
-                            opossumDataWriter.SetDoubleArray(ObjectiveListLabel, i, Points.ElementAt(i).Value.ToArray());
+                            // objective values under the next index, so a skipped point leaves no
+                            // gap.
+                            opossumDataWriter.SetDoubleArray(ObjectiveListLabel, localPointsCount, Points.ElementAt(i).Value.ToArray());
                             var tmpParameters = Points.ElementAt(i).Key;
                             string parameterString = "";
                             if (tmpParameters != null && tmpParameters.Count > 0)
@@ -535,8 +535,9 @@ namespace Opossum2_0_Proto_A
                                 parameterString = Parsing.Decimals2String(Points.ElementAt(i).Key);
                                 // A point without parameters gets no ParameterList entry at its
                                 // index. Read stops at the first index that has no entry.
-                                opossumDataWriter.SetString(ParameterListLabel, i, parameterString);
+                                opossumDataWriter.SetString(ParameterListLabel, localPointsCount, parameterString);
                             }
+                            localPointsCount++;
                         }
                         catch (Exception)
                         {
@@ -548,7 +549,6 @@ namespace Opossum2_0_Proto_A
             {
                 if (Points != null && Points.Count() > 0)
                 {
-                    localPointsCount = Points.Count();
                     if (resultSerializationStatus == ResultSerializationStatus.ResultObtainedFromOptimizer)
                     {
                         List<double> tmp = new List<double>();
@@ -578,14 +578,15 @@ namespace Opossum2_0_Proto_A
                             // each point is stored. A point with an empty value list throws here
                             // and is skipped.
                             tmpObjectiveValue = Points.ElementAt(i).Value[0];
-                            opossumDataWriter.SetDouble(ObjectiveValueLabel, i, tmpObjectiveValue);
+                            opossumDataWriter.SetDouble(ObjectiveValueLabel, localPointsCount, tmpObjectiveValue);
                             var tmpParameters = Points.ElementAt(i).Key;
                             string parameterString = "";
                             if (tmpParameters != null && tmpParameters.Count > 0)
                             {
                                 parameterString = Parsing.Decimals2String(Points.ElementAt(i).Key);
-                                opossumDataWriter.SetString(ParameterListLabel, i, parameterString);
+                                opossumDataWriter.SetString(ParameterListLabel, localPointsCount, parameterString);
                             }
+                            localPointsCount++;
                         }
                         catch (Exception)
                         {
@@ -605,8 +606,8 @@ namespace Opossum2_0_Proto_A
 
             try
             {
-                // PointsCount tells Read how many indexed points to fetch, so it counts every
-                // point, including any that were skipped above.
+                // PointsCount tells Read how many indexed points to fetch, so it counts the
+                // points written above, not those that were skipped.
                 opossumDataWriter.SetInt32(PointsCountLabel, PointsCount);
             }
             catch (Exception exc)

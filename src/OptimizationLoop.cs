@@ -236,6 +236,9 @@ namespace Opossum2_0_Proto_A
             _benchmarkLog = BolLog
                 ? new BenchmarkLog(_component.GhInOut.FileFolder + @"\" + LogName + ".txt")
                 : null;
+            _log = BolLog
+                ? new Log(_component.GhInOut.FileFolder + @"\" + LogName + ".log")
+                : null;
 
             _log?.LogSettings(preset);
 
