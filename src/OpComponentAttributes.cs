@@ -1133,9 +1133,7 @@ namespace Opossum2_0_Proto_A
       path.AddLines(arrow_points);
 
       var custom_cap = new CustomLineCap(null, path, LineCap.ArrowAnchor);
-      LineCap strokestart = LineCap.Flat;
-      LineCap strokeend = LineCap.Flat;
-      custom_cap.SetStrokeCaps(strokestart, strokeend);
+      custom_cap.SetStrokeCaps(LineCap.Flat, LineCap.Flat);
       path.Dispose();
       return custom_cap;
     }

@@ -226,8 +226,8 @@ namespace Opossum2_0_Proto_A
 
             // The local preset index and the static PresetIndex passed below hold the same value,
             // because the only caller passes PresetIndex.
-            string preset = Solvers.SolverList.GetPresetByIndex(_component.GhInOut.IsMultiObjective, presetIndex);
-            ISolver solver = Solvers.SolverList.GetSolverByIndex(
+            string preset = SolverList.GetPresetByIndex(_component.GhInOut.IsMultiObjective, presetIndex);
+            ISolver solver = SolverList.GetSolverByIndex(
                 _component.GhInOut.IsMultiObjective,
                 PresetIndex,
                 _component.GhInOut.GetNormalizedSliderValues()
